@@ -20,6 +20,19 @@ namespace SilverNBTLibrary
         public const string SilverNBTLibraryVersion = "Anvil";
 
         /// <summary>
+        /// 各NBTタグのIDです。
+        /// </summary>
+        public const byte END = 0, INT = 3, FLOAT = 5, DOUBLE = 6, LIST = 9, COMPOUND = 10;
+
+        /// <summary>
+        /// NBTTagList.ListTagTypeに指定するタグのIDです。
+        /// </summary>
+        public static class NBTTypes
+        {
+            public const byte NBTTagDouble = 6;
+        }
+
+        /// <summary>
         /// IdからTagの名前を参照する配列です。
         /// </summary>
         private static string[] _tagNames = new string[]

@@ -90,6 +90,7 @@ namespace SilverNBTLibrary
                     typeof(SerializableTagBase.TagCompound),
                     typeof(SerializableTagBase.TagIntArray),
                     typeof(SerializableTagBase.TagList),
+                    typeof(SerializableTagBase.TagLong),
                     typeof(SerializableTagBase.TagLongArray),
                     typeof(SerializableTagBase.TagShort),
                     typeof(SerializableTagBase.TagString)

@@ -180,8 +180,12 @@ namespace SilverNBTLibrary.Serialization
 		/// <returns>デシリアライズしたインスタンス</returns>
 		public T Deserialize(NBTBase tag)
 		{
-			// A root that is not a compound is passed as null; the null dereference is caught and
-			// default(T) is returned.
+			// A list root is read as a collection. Any other root that is not a compound is passed
+			// as null; the null dereference is caught and default(T) is returned.
+			if (tag is NBTTagList)
+			{
+				return DeserializeTypeList((NBTTagList)tag);
+			}
 			return DeserializeTypeClass(tag as NBTTagCompound);
 		}
 		
@@ -302,6 +306,12 @@ namespace SilverNBTLibrary.Serialization
 					return NBTTagType.TAG_String;
 				}
 			}else {
+				if (_t == typeof(byte[])) {
+					return NBTTagType.TAG_Byte_Array;
+				}
+				if (_t == typeof(int[])) {
+					return NBTTagType.TAG_Int_Array;
+				}
 				if (_t.IsValueType) { //構造体、コンパイル不能な原始型
 					//構造体やそれに属するもの
 					return NBTTagType.TAG_Compound;
@@ -310,7 +320,8 @@ namespace SilverNBTLibrary.Serialization
 					return NBTTagType.TAG_String;
 				}
 				// Exact type equality: a concrete List<T> or Dictionary<K,V> is not matched here
-				// and falls through to TAG_Compound.
+				// and falls through to TAG_Compound, whose nested serializer reads a list root as
+				// a collection.
 				if (_t == typeof (IDictionary)) {
 					return NBTTagType.TAG_Compound;
 				}

@@ -95,7 +95,7 @@ namespace SilverNBTLibrary.Serialization
 				case (byte)NBTTagType.TAG_Int_Array:
 					return new TagIntArray() { Value = ((NBTTagIntArray)b).Value };
 					
-				case (byte)NBTTagType.TAG_Long_Array:
+				case (byte)NBTTagType.LongArray:
 					return new TagLongArray() { Value = ((NBTTagLongArray)b).Value };
 				// Unrecognised tag types yield null, which the callers then dereference when
 				// setting Key.
@@ -136,7 +136,7 @@ namespace SilverNBTLibrary.Serialization
 		
 		[XmlRoot("tagLong")]
 		[XmlType("tagLong")]
-		private class TagLong : SerializableTagBase
+		public class TagLong : SerializableTagBase
 		{
 			[XmlAttribute("value")]
 			public long Value { get; set;}

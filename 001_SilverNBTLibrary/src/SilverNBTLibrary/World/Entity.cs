@@ -70,7 +70,7 @@ public class Entity : ICloneable
 
     internal void WriteNBT(NBTTagCompound compound)
     {
-        foreach (var key in tag.Keys)
+        foreach (string key in tag.Keys)
         {
             compound.Add(key, tag[key]);
         }
