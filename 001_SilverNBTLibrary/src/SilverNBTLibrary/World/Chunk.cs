@@ -172,10 +172,9 @@ namespace SilverNBTLibrary.World {
     /// <param name="zPos">Z value of block</param>
     /// <returns>Whether given coordinates could reside in this chunk</returns>
     public bool Contains(int xPos, int zPos) {
-      // The shift is by 5, which divides by 32, not 16. The result therefore only matches the
-      // chunk coordinates when the inputs are already on that scale.
-      var shiftedX = xPos >> 5;
-      var shiftedZ = zPos >> 5;
+      // A chunk is 16 blocks wide, so the shift by 4 gives the chunk coordinate of a block.
+      var shiftedX = xPos >> 4;
+      var shiftedZ = zPos >> 4;
       return _chunkX == shiftedX && _chunkZ == shiftedZ;
     }
     

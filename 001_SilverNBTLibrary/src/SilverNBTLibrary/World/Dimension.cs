@@ -112,9 +112,8 @@ public class Dimension : IDisposable
         }
         else if (name.StartsWith("DIM"))
         {
-            // The number is taken after the first "DIM" in the whole path, not just the folder
-            // name, so a parent folder containing "DIM" shifts the parse.
-            var idStr = dirPath.Substring(dirPath.IndexOf("DIM") + 3);
+            // The number follows "DIM" in the folder's own name.
+            var idStr = name.Substring(3);
             var result = 0;
             if (int.TryParse(idStr, out result))
             {
