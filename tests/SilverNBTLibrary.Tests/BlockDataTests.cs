@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SilverNBTLibrary.Data;
 using SilverNBTLibrary.Structure;
 using Xunit;
@@ -21,6 +22,46 @@ namespace SilverNBTLibrary.Tests
             Assert.Equal(255, BlockData.GetInfo(1).Opacity);
             Assert.True(BlockData.GetInfo(54).HasTileEntity);
             Assert.False(BlockData.GetInfo(1).HasTileEntity);
+        }
+
+        private static Dictionary<string, string> Props(params string[] pairs)
+        {
+            var props = new Dictionary<string, string>();
+            for (var i = 0; i < pairs.Length; i += 2)
+            {
+                props.Add(pairs[i], pairs[i + 1]);
+            }
+            return props;
+        }
+
+        [Fact]
+        public void PropertiesGiveMetadata()
+        {
+            var wool = BlockData.GetFromProperties("minecraft:wool", Props("color", "red"));
+            Assert.Equal(35, wool.BlockID);
+            Assert.Equal(14, wool.Metadata);
+            Assert.Equal(7, BlockData.GetFromProperties("minecraft:oak_stairs", Props("facing", "north", "half", "top", "shape", "outer_left")).Metadata);
+            Assert.Equal(3, BlockData.GetFromProperties("minecraft:oak_stairs", Props()).Metadata);
+            Assert.Equal(6, BlockData.GetFromProperties("minecraft:log", Props("variant", "birch", "axis", "x")).Metadata);
+            Assert.Equal(9, BlockData.GetFromProperties("minecraft:wooden_door", Props("half", "upper", "facing", "east", "hinge", "right", "open", "true")).Metadata);
+            Assert.Equal(6, BlockData.GetFromProperties("minecraft:wooden_door", Props("half", "lower", "facing", "west", "hinge", "right", "open", "true")).Metadata);
+            Assert.Same(BlockSet.Air, BlockData.GetFromProperties("minecraft:unknown", Props("color", "red")));
+        }
+
+        [Theory]
+        [InlineData(18, 12, "variant", "oak", "check_decay", "true")]
+        [InlineData(154, 13, "facing", "east", "enabled", "false")]
+        [InlineData(175, 10, "half", "upper", "facing", "north")]
+        [InlineData(170, 8, "axis", "z", "axis", "z")]
+        [InlineData(50, 5, "facing", "up", "facing", "up")]
+        public void MetadataAndPropertiesAgree(int id, int metadata, string key1, string value1, string key2, string value2)
+        {
+            var info = BlockData.GetInfo(id);
+            var props = info.GetProperties(metadata);
+
+            Assert.Equal(value1, props[key1]);
+            Assert.Equal(value2, props[key2]);
+            Assert.Equal(metadata, info.GetMetadata(props));
         }
 
         [Fact]

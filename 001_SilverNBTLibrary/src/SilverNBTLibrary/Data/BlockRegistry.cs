@@ -264,6 +264,7 @@ namespace SilverNBTLibrary.Data {
                 Register(251, "concrete", 255);
                 Register(252, "concrete_powder", 255);
                 Register(255, "structure_block", 255, 0, true);
+                RegisterStates();
             }
 
             private static BlockInfo Register(int id, string name, int opacity, int lightValue = 0, bool hasTileEntity = false) {
