@@ -114,7 +114,8 @@ public class Form1 : Form
     }
 
     /// <summary>
-    /// Out-of-bounds positions and ids 0 and 217 return false.
+    /// Out-of-bounds positions and ids 0 and 217 return false; any other block is a solid
+    /// neighbour and returns true.
     /// </summary>
     private bool IsNormal(int x, int y, int z, StructualBase sb)
     {
@@ -128,7 +129,7 @@ public class Form1 : Form
             return false;
         }
         BlockData.GetInfo(blockId);
-        return false;
+        return true;
     }
 
     /// <summary>

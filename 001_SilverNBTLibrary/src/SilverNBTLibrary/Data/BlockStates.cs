@@ -51,6 +51,7 @@ namespace SilverNBTLibrary.Data {
                 States(44, StoneSlabs + " half=bottom,top");
                 States(50, Torch);
                 States(51, Numbers("age", 0, 15));
+                States(54, Wall);
                 States(55, Numbers("power", 0, 15));
                 States(59, Numbers("age", 0, 7));
                 States(60, Numbers("moisture", 0, 7));
