@@ -78,6 +78,7 @@ namespace SilverNBTLibrary.Controls
 
                 nbt = value;
                 nbt.ValueChanged += Nbt_ValueChanged;
+                Nbt_ValueChanged(nbt, EventArgs.Empty);
             }
         }
 
@@ -94,9 +95,39 @@ namespace SilverNBTLibrary.Controls
         }
         
 
+        /// <summary>
+        /// Rebuilds every node from the compound.
+        /// </summary>
         void Nbt_ValueChanged(object sender, EventArgs e)
         {
-           
+            Nodes.Clear();
+            foreach (NBTBase tag in (IEnumerable<NBTBase>)nbt)
+            {
+                Nodes.Add(CreateNode(tag));
+            }
+        }
+
+        /// <summary>
+        /// A compound or list shows its name and holds a node per child; any other tag shows its
+        /// ToString, such as "hp:20s". The icon is the tag id where the list has one.
+        /// </summary>
+        static TreeNode CreateNode(NBTBase tag)
+        {
+            var node = new TreeNode();
+            int id = tag.GetId();
+            node.ImageIndex = node.SelectedImageIndex = id < imgList.Length ? id : 0;
+            var children = tag is NBTTagCompound ? (IEnumerable<NBTBase>)tag : tag as NBTTagList;
+            if (children == null)
+            {
+                node.Text = tag.ToString();
+                return node;
+            }
+            node.Text = tag.Name;
+            foreach (NBTBase child in children)
+            {
+                node.Nodes.Add(CreateNode(child));
+            }
+            return node;
         }
 
         
