@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -284,7 +283,8 @@ namespace SilverNBTLibrary.Serialization
 					case "d":
 						return double.TryParse(digits, NumberStyles.Float, inv, out d) ? new NBTTagDouble("", d) : null;
 				}
-				if (m.Groups[2].Success || m.Groups[3].Success || m.Groups[1].Value.StartsWith("."))
+				// Without a suffix, a decimal point or an exponent makes a double, else an int.
+				if (digits.IndexOfAny(new[] { '.', 'e', 'E' }) >= 0)
 				{
 					return double.TryParse(digits, NumberStyles.Float, inv, out d) ? new NBTTagDouble("", d) : null;
 				}
