@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using SilverNBTLibrary.Data;
 using SilverNBTLibrary.Structure;
 using Xunit;
@@ -80,6 +82,24 @@ namespace SilverNBTLibrary.Tests
             Assert.Equal(1, loaded.GetBlockId(1, 1, 1));
             Assert.Equal(3, loaded.GetBlockMetadata(1, 1, 1));
             Assert.Equal(0, loaded.GetBlockId(0, 1, 0));
+        }
+
+        [Fact]
+        public void NgtObjectKeepsEachTileEntityUnderItsBlockIndex()
+        {
+            var ngt = new NgtObject(2, 2, 2);
+            ngt.SetBlock(0, 1, 1, 54, 2);
+            ngt.AddTileEntityTag(0, 1, 1, new NBTTagCompound { { "id", "minecraft:chest" } });
+            ngt.SetBlock(1, 0, 0, 61, 2);
+            ngt.AddTileEntityTag(1, 0, 0, new NBTTagCompound { { "id", "minecraft:furnace" } });
+
+            var saved = ngt.SaveToNBT();
+            var loaded = NgtObject.LoadFromNBT(saved);
+
+            Assert.Equal("minecraft:chest", loaded.GetTileEntityTag(0, 1, 1).GetString("id"));
+            Assert.Equal("minecraft:furnace", loaded.GetTileEntityTag(1, 0, 0).GetString("id"));
+            var tiles = NBTFile.LoadFromStream(new MemoryStream(saved.GetByteArray("ByteData")), true).GetCompound("NBTs");
+            Assert.Equal(new[] { "3", "4" }, tiles.Keys.Cast<string>().OrderBy(n => n));
         }
     }
 }

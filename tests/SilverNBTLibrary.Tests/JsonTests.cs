@@ -75,6 +75,16 @@ namespace SilverNBTLibrary.Tests
             Assert.Equal(1, ((NBTTagCompound)((NBTTagList)root["m"])[0]).GetInt("a"));
         }
 
+        [Fact]
+        public void LongArrayBeyondIntIsReadBack()
+        {
+            var root = new NBTTagCompound { new NBTTagLongArray("l") { Value = new[] { long.MaxValue, -4294967296L } } };
+
+            var back = NBTFile.FromJson(NBTFile.ToJson(root));
+
+            Assert.Equal(new[] { long.MaxValue, -4294967296L }, ((NBTTagLongArray)back["l"]).Value);
+        }
+
         [Theory]
         [InlineData("{a:stone}", 3)]
         [InlineData("{a:\"open}", 9)]

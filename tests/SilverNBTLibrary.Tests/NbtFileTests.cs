@@ -117,6 +117,22 @@ namespace SilverNBTLibrary.Tests
             Assert.Equal("in", back.Child.Label);
         }
 
+        public class Holder
+        {
+            public List<Inner> Items { get; set; }
+        }
+
+        [Fact]
+        public void SerializerReadsAListOfObjectsBack()
+        {
+            var serializer = new NBTSerializer<Holder>();
+            var holder = new Holder { Items = new List<Inner> { new Inner { Label = "a" }, new Inner { Label = "b" } } };
+
+            var back = serializer.Deserialize(serializer.Serialize(holder, "holder"));
+
+            Assert.Equal(new[] { "a", "b" }, back.Items.Select(i => i.Label));
+        }
+
         [Fact]
         public void SearchFindsTagsInNestedCompoundsAndLists()
         {
@@ -144,6 +160,23 @@ namespace SilverNBTLibrary.Tests
             var tag = stack.WriteToNBT(new NBTTagCompound());
             Assert.Equal("Blade", tag.GetCompound("tag").GetCompound("display").GetString("Name"));
             Assert.Equal("Blade", ItemStack.FromNBT(tag).DisplayName);
+        }
+
+        [Fact]
+        public void ItemStackRenamesAndWritesBackIntoItsCompound()
+        {
+            var compound = new NBTTagCompound { { "id", (short)276 }, { "Count", (byte)3 }, { "Damage", (short)1 } };
+            var stack = ItemStack.FromNBT(compound);
+            stack.DisplayName = "Blade";
+            stack.DisplayName = "Edge";
+            stack.StackSize = 2;
+            stack.ItemDamage = 7;
+
+            stack.WriteToNBT(compound);
+
+            Assert.Equal("Edge", compound.GetCompound("tag").GetCompound("display").GetString("Name"));
+            Assert.Equal(2, compound.GetByte("Count"));
+            Assert.Equal(7, compound.GetShort("Damage"));
         }
     }
 }

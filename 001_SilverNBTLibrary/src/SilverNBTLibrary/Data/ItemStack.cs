@@ -104,6 +104,8 @@ namespace SilverNBTLibrary.Data
                 {
                     _itemTagCompound.Add("display", new NBTTagCompound());
                 }
+                // A new name replaces the old one.
+                _itemTagCompound.GetCompound("display").Remove("Name");
                 _itemTagCompound.GetCompound("display").Add("Name", value);
             }
         }
@@ -151,11 +153,15 @@ namespace SilverNBTLibrary.Data
         {
             // The casts truncate without checking. A count of 256 is written as 0, and an id or
             // damage above 32767 wraps to a negative value, which ReadFromNBT turns into damage 0.
+            compound.Remove("id");
+            compound.Remove("Count");
+            compound.Remove("Damage");
             compound.Add("id", (short)_itemId);
             compound.Add("Count", (byte)_stackSize);
             compound.Add("Damage", (short)_itemDamage);
             if (_itemTagCompound != null)
             {
+                compound.Remove("tag");
                 compound.Add("tag", _itemTagCompound);
             }
             return compound;

@@ -34,6 +34,8 @@ namespace SilverNBTLibrary.Serialization
 			private readonly string _str;
 			private readonly bool _fuzzy;
 			private int _pos;
+			// The last number read was a suffix-less integer beyond an int.
+			private bool _plainLong;
 
 			internal Reader(string str, bool fuzzy)
 			{
@@ -136,6 +138,7 @@ namespace SilverNBTLibrary.Serialization
 			{
 				Expect('[');
 				var items = new List<NBTBase>();
+				bool plainLong = false;
 				if (Peek() == ']')
 				{
 					_pos++;
@@ -145,6 +148,7 @@ namespace SilverNBTLibrary.Serialization
 				{
 					SkipIndex();
 					items.Add(ReadValue());
+					plainLong |= _plainLong;
 					if (Peek() == ',')
 					{
 						_pos++;
@@ -155,6 +159,11 @@ namespace SilverNBTLibrary.Serialization
 				}
 
 				// All ints make an int array and all bytes a byte array, as the array tags write them.
+				// Suffix-less integers, one of them beyond an int, make a long array.
+				if (plainLong && items.TrueForAll(t => t is NBTTagInt || t is NBTTagLong))
+				{
+					return new NBTTagLongArray(items.ConvertAll(t => t is NBTTagInt ? ((NBTTagInt)t).Value : ((NBTTagLong)t).Value).ToArray());
+				}
 				byte id = items[0].GetId();
 				if (items.Exists(t => t.GetId() != id))
 				{
@@ -244,6 +253,7 @@ namespace SilverNBTLibrary.Serialization
 				}
 				string token = _str.Substring(start, _pos - start).Trim();
 				NBTBase number = ParseNumber(token);
+				_plainLong = number is NBTTagLong && char.IsDigit(token[token.Length - 1]);
 				if (number != null)
 				{
 					return number;
@@ -283,12 +293,17 @@ namespace SilverNBTLibrary.Serialization
 					case "d":
 						return double.TryParse(digits, NumberStyles.Float, inv, out d) ? new NBTTagDouble("", d) : null;
 				}
-				// Without a suffix, a decimal point or an exponent makes a double, else an int.
+				// Without a suffix, a decimal point or an exponent makes a double, else an int, or a
+				// long where the value doesn't fit in an int.
 				if (digits.IndexOfAny(new[] { '.', 'e', 'E' }) >= 0)
 				{
 					return double.TryParse(digits, NumberStyles.Float, inv, out d) ? new NBTTagDouble("", d) : null;
 				}
-				return int.TryParse(digits, NumberStyles.Integer, inv, out i) ? new NBTTagInt("", i) : null;
+				if (int.TryParse(digits, NumberStyles.Integer, inv, out i))
+				{
+					return new NBTTagInt("", i);
+				}
+				return long.TryParse(digits, NumberStyles.Integer, inv, out l) ? new NBTTagLong("", l) : null;
 			}
 		}
 	}

@@ -235,6 +235,11 @@ namespace SilverNBTLibrary.Serialization
 							addableCollection.Add(GetTagValue(src[i]));
 						}
 					}
+					else if (coreCollection)
+					{
+						// 複合・リストの要素は要素型のNBTSerializerで読み込む。
+						addableCollection.Add(InvokeDeserializeOfOtherInstance(genericType, src[i]));
+					}
 				}
 
 				return ret;

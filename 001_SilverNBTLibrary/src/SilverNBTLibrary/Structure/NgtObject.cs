@@ -370,7 +370,8 @@ namespace SilverNBTLibrary.Structure {
 				nbt.Add("Block", this.BlockName);
 				nbt.Add("Meta", (byte)this.Metadata);
 				if (NBT != null) {
-					nbt.Add("TagData", this.NBT);
+					// A copy, so that the tile entity keeps its own name in NgtObject's NBTs.
+					nbt.Add("TagData", (NBTTagCompound)this.NBT.Clone());
 				}
 				return nbt;
 			}
