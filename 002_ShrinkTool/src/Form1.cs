@@ -97,8 +97,8 @@ public class Form1 : Form
                     MessageBox.Show(ex2.Message);
                 }
             }
-            // A load failure has already been shown to the user. Shrinking or saving failures are
-            // swallowed, and the remaining files continue.
+            // A load failure has already been shown to the user. A shrinking or saving failure is
+            // shown too, and the remaining files continue.
             if (structure != null)
             {
                 try
@@ -106,8 +106,9 @@ public class Form1 : Form
                     StructualBase shrunk = Shrink(structure);
                     SilverNBTLibrary.NBTFile.SaveToFile(path, shrunk.SaveToNBT(), true);
                 }
-                catch (Exception)
+                catch (Exception ex3)
                 {
+                    MessageBox.Show(ex3.Message);
                 }
             }
         }

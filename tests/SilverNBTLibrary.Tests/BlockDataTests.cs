@@ -48,6 +48,7 @@ namespace SilverNBTLibrary.Tests
             Assert.Equal(9, BlockData.GetFromProperties("minecraft:wooden_door", Props("half", "upper", "facing", "east", "hinge", "right", "open", "true")).Metadata);
             Assert.Equal(6, BlockData.GetFromProperties("minecraft:wooden_door", Props("half", "lower", "facing", "west", "hinge", "right", "open", "true")).Metadata);
             Assert.Same(BlockSet.Air, BlockData.GetFromProperties("minecraft:unknown", Props("color", "red")));
+            Assert.Contains(wool, new HashSet<BlockSet> { new BlockSet(35) });
         }
 
         [Theory]
@@ -92,12 +93,14 @@ namespace SilverNBTLibrary.Tests
             ngt.AddTileEntityTag(0, 1, 1, new NBTTagCompound { { "id", "minecraft:chest" } });
             ngt.SetBlock(1, 0, 0, 61, 2);
             ngt.AddTileEntityTag(1, 0, 0, new NBTTagCompound { { "id", "minecraft:furnace" } });
+            ngt.SetBlock(1, 1, 1, 54, 2);
 
             var saved = ngt.SaveToNBT();
             var loaded = NgtObject.LoadFromNBT(saved);
 
             Assert.Equal("minecraft:chest", loaded.GetTileEntityTag(0, 1, 1).GetString("id"));
             Assert.Equal("minecraft:furnace", loaded.GetTileEntityTag(1, 0, 0).GetString("id"));
+            Assert.Null(loaded.GetTileEntityTag(1, 1, 1));
             var tiles = NBTFile.LoadFromStream(new MemoryStream(saved.GetByteArray("ByteData")), true).GetCompound("NBTs");
             Assert.Equal(new[] { "3", "4" }, tiles.Keys.Cast<string>().OrderBy(n => n));
         }

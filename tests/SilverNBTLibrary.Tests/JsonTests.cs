@@ -1,3 +1,4 @@
+using System.Globalization;
 using SilverNBTLibrary;
 using SilverNBTLibrary.Serialization;
 using Xunit;
@@ -35,6 +36,17 @@ namespace SilverNBTLibrary.Tests
         {
             Assert.Equal(DefaultText, NBTFile.ToJson(Sample()));
             Assert.Equal("pos:[1.5d,2d]", Sample()["pos"].ToString());
+
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(DefaultText, NBTFile.ToJson(Sample()));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using SilverNBTLibrary;
 using SilverNBTLibrary.Data;
 using SilverNBTLibrary.NBTAccess;
@@ -39,9 +40,12 @@ namespace SilverNBTLibrary.Tests
         public void SavedTreeLoadsBackEqual_GzipFileAndPlainStream()
         {
             var root = EveryType();
+            Assert.True(root["int"].Rename("number"));
+            Assert.False(root.ContainsKey("int"));
             var path = Path.GetTempFileName();
             NBTFile.SaveToFile(path, root);
             Assert.Equal(new byte[] { 0x1f, 0x8b }, File.ReadAllBytes(path).Take(2));
+            Assert.Equal(123456, NBTFile.LoadFromFile(path).GetInt("number"));
             Assert.Equal(root, NBTFile.LoadFromFile(path));
 
             var ms = new MemoryStream();
@@ -81,6 +85,9 @@ namespace SilverNBTLibrary.Tests
             Assert.Contains("<tag xsi:type=\"tagLong\" key=\"big\" value=\"1234567890123\" />", xml);
             Assert.Contains("<item>CQg=</item>", xml);
             Assert.Contains("<tag xsi:type=\"tagInt\" key=\"\" value=\"42\" />", xml);
+            var serializer = new XmlSerializer(typeof(NBTTagCompound));
+            Assert.Empty((NBTTagCompound)serializer.Deserialize(new StringReader("<tagCompound />")));
+            Assert.Empty((NBTTagCompound)serializer.Deserialize(new StringReader("<tagCompound>\n</tagCompound>")));
         }
 
         public class Inner
@@ -95,6 +102,15 @@ namespace SilverNBTLibrary.Tests
             public bool Flag { get; set; }
             public byte[] Bytes { get; set; }
             public List<int> Values { get; set; }
+            public Dictionary<string, int> Scores { get; set; }
+            public Inner Child { get; set; }
+        }
+
+        public struct Point
+        {
+            public int X { get; set; }
+            public bool Flag { get; set; }
+            public char Mark { get; set; }
             public Inner Child { get; set; }
         }
 
@@ -102,7 +118,7 @@ namespace SilverNBTLibrary.Tests
         public void SerializerRoundTripsAClass()
         {
             var serializer = new NBTSerializer<Sample>();
-            var sample = new Sample { Number = 5, Text = "hi", Flag = true, Bytes = new byte[] { 3, 4 }, Values = new List<int> { 1, 2, 3 }, Child = new Inner { Label = "in" } };
+            var sample = new Sample { Number = 5, Text = "hi", Flag = true, Bytes = new byte[] { 3, 4 }, Values = new List<int> { 1, 2, 3 }, Scores = new Dictionary<string, int> { { "a", 7 } }, Child = new Inner { Label = "in" } };
 
             var tag = serializer.Serialize(sample, "sample");
             var ms = new MemoryStream();
@@ -114,7 +130,15 @@ namespace SilverNBTLibrary.Tests
             Assert.True(back.Flag);
             Assert.Equal(new byte[] { 3, 4 }, back.Bytes);
             Assert.Equal(new List<int> { 1, 2, 3 }, back.Values);
+            Assert.Equal(new Dictionary<string, int> { { "a", 7 } }, back.Scores);
             Assert.Equal("in", back.Child.Label);
+
+            var points = new NBTSerializer<Point>();
+            var point = points.Deserialize(points.Serialize(new Point { X = 2, Flag = true, Mark = 'm', Child = new Inner { Label = "p" } }));
+            Assert.Equal(2, point.X);
+            Assert.True(point.Flag);
+            Assert.Equal('m', point.Mark);
+            Assert.Equal("p", point.Child.Label);
         }
 
         public class Holder

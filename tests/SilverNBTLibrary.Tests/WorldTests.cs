@@ -80,6 +80,12 @@ namespace SilverNBTLibrary.Tests
                 Assert.True(world.ExistsNether);
                 Assert.False(world.ExistsTheEnd);
                 Assert.Equal(87, world.Nether.GetBlockId(5, 0, 5));
+                Assert.True(world.Nether.IsGenerated());
+                Directory.CreateDirectory(Path.Combine(save, "DIM1", "region"));
+                using (var end = new Dimension(Path.Combine(save, "DIM1")))
+                {
+                    Assert.False(end.IsGenerated());
+                }
 
                 var overWorld = world.OverWorld;
                 Assert.Equal(1, overWorld.GetBlockId(40, 0, 3));
@@ -94,6 +100,17 @@ namespace SilverNBTLibrary.Tests
                 Assert.True(overWorld.SetBlock(24, 1, 24, 50, 5));
                 Assert.Equal(14, overWorld.GetSavedLightValue(LightType.Block, 24, 1, 24));
                 Assert.Equal(13, overWorld.GetSavedLightValue(LightType.Block, 25, 1, 24));
+                // Past the cache limit, only unmodified chunks leave the cache.
+                var cacheClearMax = Dimension.CacheClearMax;
+                Dimension.CacheClearMax = 0;
+                try
+                {
+                    Assert.Equal(1, overWorld.GetBlockId(40, 0, 40));
+                }
+                finally
+                {
+                    Dimension.CacheClearMax = cacheClearMax;
+                }
                 world.Save();
             }
 

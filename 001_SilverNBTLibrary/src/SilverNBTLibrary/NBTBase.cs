@@ -419,9 +419,9 @@ namespace SilverNBTLibrary
                     if (!tc.ContainsKey(newName))
                     {
                         NBTBase b = this;
+                        tc.Remove(Name);
                         b.Name = newName;
                         tc.Add(newName, b);
-                        tc.Remove(Name);
                         return true;
                     }
                     return false;

@@ -47,6 +47,15 @@ namespace SilverNBTLibrary
 		public void ReadXml(XmlReader reader)
 		{
 			this.Clear();
+			// The reader stands on the compound's own element. An empty one has no children and
+			// no closing element.
+			bool isEmpty = reader.IsEmptyElement;
+			reader.ReadStartElement();
+			if (isEmpty)
+			{
+				return;
+			}
+			reader.MoveToContent();
 			// Every child element is read as an NBTBase until the closing element, which is then
 			// consumed. Children with a null Name are dropped by Add.
 			while(reader.NodeType != XmlNodeType.EndElement)

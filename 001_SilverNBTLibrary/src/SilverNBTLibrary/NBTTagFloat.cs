@@ -84,8 +84,8 @@ namespace SilverNBTLibrary
 				sb.Append(ops.GetKeyStr(this.Name));
 			}
 
-			// Append(float) formats with the current culture. The type suffix comes from ops.
-			sb.Append(this._value);
+			// A dot as the decimal separator in every culture. The type suffix comes from ops.
+			sb.Append(this._value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			sb.Append(ops.GetDigit(GetId()));
 		}
 

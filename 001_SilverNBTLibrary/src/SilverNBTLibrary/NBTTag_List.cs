@@ -22,7 +22,7 @@ namespace SilverNBTLibrary
 		/// <summary>
 		/// The value of this tag
 		/// </summary>
-		[XmlAttribute("item")]
+		[XmlElement("item")]
 		public List<NBTBase> Value {
 			get { return _tagList;}
 			set { _tagList = value;}

@@ -77,6 +77,12 @@ namespace SilverNBTLibrary.Controls
                 }
 
                 nbt = value;
+                if (nbt == null)
+                {
+                    // Null clears the view.
+                    Nodes.Clear();
+                    return;
+                }
                 nbt.ValueChanged += Nbt_ValueChanged;
                 Nbt_ValueChanged(nbt, EventArgs.Empty);
             }

@@ -49,9 +49,8 @@ namespace SilverNBTLibrary.Data
 
         public override int GetHashCode()
         {
-            // Values that are Equals can still hash apart, e.g. (1:-1) gives -2 while (1:2) gives
-            // 3, so wildcard sets misbehave as dictionary or hash set keys.
-            return _blockId ^ _metadata;
+            // Only the block ID, since a -1 wildcard Equals every variant of the same block.
+            return _blockId;
         }
 
         public override bool Equals(object obj)

@@ -80,8 +80,7 @@ namespace SilverNBTLibrary.Serialization
 					if (parames == null || parames.Length <= 0)
 					{
 						object propertyValue = pi.GetValue(src, null);
-						// A null property value makes GetValueTag return null, and that null is
-						// added to the compound.
+						// A null property value makes GetValueTag return null, which Add skips.
 						ret.Add(GetValueTag(pi.Name, propertyValue));
 					}
 				}
@@ -110,9 +109,8 @@ namespace SilverNBTLibrary.Serialization
 			//プリミティブ型は予め処理を書く。
 			if (vt.IsEnum)
 			{//Enum
-				// Enums become int tags; (int)value unboxes, so an enum whose underlying type is
-				// not int throws here.
-				ret = new NBTTagInt(name, (int)value);
+				// Enums become int tags, whatever their underlying type.
+				ret = new NBTTagInt(name, Convert.ToInt32(value));
 			}
 			else if (vt.IsPrimitive)
 			{	//ジェネリックに処理できない型をswitchで捌く
@@ -260,6 +258,19 @@ namespace SilverNBTLibrary.Serialization
 				T ret = Activator.CreateInstance<T>();
 				Type t = ret.GetType();
 
+				// 辞書はキーごとに値を読み込む。複合・リストの値は値型のNBTSerializerで読み込む。
+				IDictionary dictionary = ret as IDictionary;
+				if (dictionary != null)
+				{
+					Type valueType = t.IsGenericType ? t.GetGenericArguments()[1] : typeof(object);
+					foreach (NBTBase tag in src.Values)
+					{
+						bool nested = tag.TagType == NBTTagType.TAG_Compound || tag.TagType == NBTTagType.TAG_List;
+						dictionary.Add(tag.Name, nested ? InvokeDeserializeOfOtherInstance(valueType, tag) : GetTagValue(tag));
+					}
+					return ret;
+				}
+
 				foreach (PropertyInfo pi in t.GetProperties())
 				{
 					if (pi.CanRead && pi.CanWrite)
@@ -326,7 +337,7 @@ namespace SilverNBTLibrary.Serialization
 				}
 				// Exact type equality: a concrete List<T> or Dictionary<K,V> is not matched here
 				// and falls through to TAG_Compound, whose nested serializer reads a list root as
-				// a collection.
+				// a collection and a compound root into a dictionary.
 				if (_t == typeof (IDictionary)) {
 					return NBTTagType.TAG_Compound;
 				}
@@ -378,6 +389,9 @@ namespace SilverNBTLibrary.Serialization
 		private void SetTagValue(PropertyInfo property, ref T instance, NBTBase tag)
 		{
 			NBTTagType propertyTagType = ToNBTType(property.PropertyType);
+			// Boxing into object lets SetValue write into a struct T; the unboxed copy is then
+			// written back through ref.
+			object newT = instance;
 			
 			if (propertyTagType == NBTTagType.TAG_Compound) {
 				// 構造体、その他型変数	
@@ -386,7 +400,7 @@ namespace SilverNBTLibrary.Serialization
 					// Nested values are read by a serializer built for the property's type;
 					// failures leave the property unset.
 					object retValue = InvokeDeserializeOfOtherInstance(property.PropertyType, tag);
-					property.SetValue(instance, retValue, null);
+					property.SetValue(newT, retValue, null);
 				}
 				catch (Exception) { }
 			} else if (propertyTagType == NBTTagType.TAG_List) {
@@ -395,22 +409,19 @@ namespace SilverNBTLibrary.Serialization
 				//原始型を特別捌き。
 				if (property.PropertyType == typeof(bool)) {
 					//ブーリアンはバイトから変換
-					property.SetValue(instance, (((byte)GetTagValue(tag)) == 1), null);
+					property.SetValue(newT, (((byte)GetTagValue(tag)) == 1), null);
 				} else if (property.PropertyType == typeof(char)) {
 					char result;
 					// Char was stored as a one-character string; longer strings fail to parse and
 					// leave the property unset.
 					if (Char.TryParse((string)GetTagValue(tag), out result)) {
-						property.SetValue(instance, result, null);
+						property.SetValue(newT, result, null);
 					}
 				} else {	//文字列は文字列。
-					// Boxing into object lets SetValue write into a struct T; the unboxed copy is
-					// then written back through ref.
-					object newT = instance;
 					property.SetValue(newT, GetTagValue(tag), null);
-					instance = (T)newT;
 				}
 			}
+			instance = (T)newT;
 		}
 		
 		/// <summary>

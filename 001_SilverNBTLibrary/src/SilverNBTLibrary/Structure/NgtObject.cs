@@ -223,7 +223,7 @@ namespace SilverNBTLibrary.Structure {
 				}
 
 				var key = keyDict.ContainsKey(index) ? keyDict[index] : keyDict[0];
-				var block = new BlockSet(key.BlockName, key.Metadata, key.NBT);
+				var block = new BlockSet(key.BlockName, key.Metadata);
 				if (nbtTile.ContainsKey(i.ToString(), NBTTagType.TAG_Compound)) {
 					var tileTag = nbtTile.GetCompound(i.ToString());
 					block.NBT = tileTag;

@@ -159,6 +159,7 @@ namespace SilverNBTLibrary.World {
       queuedLightChecks = 4096;
       entityLists = new List<Entity>[16];
       _heightMap = new int[256];
+      _lastUpdate = tag.GetCompound("Level").GetLong("LastUpdate");
       // Each of the 16 vertical slices gets an empty list up front, so AddEntity can append
       // without a null check.
       for (var i = 0; i < entityLists.Length; i++)
@@ -481,11 +482,10 @@ namespace SilverNBTLibrary.World {
       var chunkPosition = new ChunkPosition(tileX, tileY, tileZ);
       if (BlockData.HasTileEntity(GetBlockSet(tileX, tileY, tileZ))) {
         // If the block needs a tile entity, an existing entry wins and the new one is dropped. If
-        // the block does not need one, Add throws when the key is already present, for example
-        // with duplicate entries in the TileEntities list.
+        // the block does not need one, the new entry replaces any existing one.
         if (ChunkTileEntityMap.ContainsKey(chunkPosition)) return;
         ChunkTileEntityMap.Add(chunkPosition, tileEntity);
-      } else ChunkTileEntityMap.Add(chunkPosition, tileEntity);
+      } else ChunkTileEntityMap[chunkPosition] = tileEntity;
     }
 
     /// <summary>
@@ -596,8 +596,7 @@ namespace SilverNBTLibrary.World {
       if (tileEntities != null)
         for (var i = 0; i < tileEntities.Count; i++) {
           var tileEntityData = (NBTTagCompound)tileEntities[i];
-          // The constructor never returns null, so every entry is added. AddTileEntity throws on
-          // duplicate positions.
+          // The constructor never returns null, so every entry is added.
           var te = new TileEntity(tileEntityData);
           if (te != null) ck.AddTileEntity(te);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using SilverNBTLibrary.Data;
 
@@ -890,8 +891,9 @@ public class Dimension : IDisposable
     /// <returns></returns>
     public IEnumerable<Chunk> GetAndLoadAllChunks(bool autoUnload = true)
     {
-        // Lazy. A chunk that is not modified is removed from the cache once the caller moves past
-        // it, so memory stays bounded. A modified chunk stays cached so Save can write it.
+        // Lazy. With autoUnload, a chunk that is not modified is removed from the cache once the
+        // caller moves past it, so memory stays bounded. A modified chunk stays cached so Save can
+        // write it.
         foreach (var compound in ScanChunks(regionFiles.Values))
         {
             Chunk ck = null;
@@ -927,7 +929,7 @@ public class Dimension : IDisposable
 
                     yield return ck;
 
-                    if (!ck.IsModified)
+                    if (autoUnload && !ck.IsModified)
                     {
                         _chunkCache.Remove(coord);
                     }
@@ -1023,11 +1025,14 @@ public class Dimension : IDisposable
     /// <returns></returns>
     public Chunk GetChunkFromChunkCoords(int cx, int cz)
     {
-        // The whole cache is dropped once it exceeds CacheClearMax, so unsaved modified chunks are
-        // lost before Save runs.
+        // Once the cache exceeds CacheClearMax, the unmodified chunks are dropped; modified ones
+        // stay for Save.
         if (_chunkCache.Count > CacheClearMax)
         {
-            _chunkCache.Clear(); //キャッシュをクリアしてメモリ使用量を減らす
+            foreach (var key in _chunkCache.Where(pair => !pair.Value.IsModified).Select(pair => pair.Key).ToList())
+            {
+                _chunkCache.Remove(key); //キャッシュをクリアしてメモリ使用量を減らす
+            }
         }
 
         if (_chunkCache.ContainsKey(new ChunkCoord(cx, cz)))
@@ -1075,7 +1080,7 @@ public class Dimension : IDisposable
     /// <returns></returns>
     public bool IsGenerated()
     {
-        return regionFiles.Count > -1;
+        return regionFiles.Count > 0;
     }
 
     public int GetHeightValue(int x, int z)

@@ -1,5 +1,6 @@
 using System;
 using SilverNBTLibrary.Data;
+using SilverNBTLibrary.NBTAccess;
 
 namespace SilverNBTLibrary.World;
 
@@ -114,7 +115,7 @@ public class Entity : ICloneable
     public static Entity CreateEntityFromNBT(NBTTagCompound tag)
     {
         // The tag is stored by reference, not copied, so later edits to the entity change the
-        // caller's compound. Cached position fields stay at 0 until SetPos runs.
+        // caller's compound.
         var entity = new Entity();
         if (!tag.ContainsKey("Pos"))
         {
@@ -122,6 +123,14 @@ public class Entity : ICloneable
         }
 
         entity.NBTData = tag;
+        var pos = (NBTTagList)tag.GetTag("Pos");
+        if (pos.Count == 3)
+        {
+            // The cached fields start at the stored position, so setting one keeps the other two.
+            entity._posX = pos.GetDouble(0);
+            entity._posY = pos.GetDouble(1);
+            entity._posZ = pos.GetDouble(2);
+        }
         return entity;
     }
 

@@ -66,7 +66,7 @@ namespace SilverNBTLibrary.World
                 _id = nbt.GetString("id");
             }
             else {
-                nbt.Add("id", "");
+                tag.Add("id", "");
                 _id = "";
             }
         }
