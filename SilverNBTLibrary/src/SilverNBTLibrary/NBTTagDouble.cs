@@ -98,12 +98,12 @@ namespace SilverNBTLibrary
 		[Obsolete("Valueプロパティを使用してください")]
 		public override bool SetValue(object obj)
 		{
-            double num;
+            double doubleValue;
 			// Parses obj.ToString() with the current culture. On failure the value is kept and
 			// false is returned. A null obj throws NullReferenceException.
-			bool suc = Double.TryParse(obj.ToString(), out num);
+			bool suc = Double.TryParse(obj.ToString(), out doubleValue);
 			if(suc)
-                this._value = (double)num;
+                this._value = doubleValue;
 			return suc;
 		}
 		public override void WriteText(StringBuilder sb, JsonOptions ops)
@@ -200,7 +200,7 @@ namespace SilverNBTLibrary
 		/// double型として取得
         /// </summary>
         /// <returns></returns>
-        public double GetAsDouble(){return (double)_value;}
+        public double GetAsDouble(){return _value;}
         /// <summary>
 		/// float型として取得
         /// </summary>

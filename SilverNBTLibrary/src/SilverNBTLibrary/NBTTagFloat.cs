@@ -65,7 +65,7 @@ namespace SilverNBTLibrary
         [Obsolete("Valueプロパティを使用してください")]
         public override object GetResult()
         {
-            return (object)this._value;
+            return this._value;
         }
 
         public override void WriteData(BinaryWriter bw)
@@ -98,12 +98,12 @@ namespace SilverNBTLibrary
 		[Obsolete("Valueプロパティを使用してください")]
 		public override bool SetValue(object obj)
         {
-			float num;
+			float floatValue;
             // Parses obj.ToString() with the current culture. On failure the value is kept and
             // false is returned. A null obj throws NullReferenceException.
-            bool suc = Single.TryParse(obj.ToString(), out num);
+            bool suc = Single.TryParse(obj.ToString(), out floatValue);
             if(suc)
-                this._value = (float)num;
+                this._value = floatValue;
 			return suc;
         }
 

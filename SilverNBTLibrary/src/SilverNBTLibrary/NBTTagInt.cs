@@ -82,12 +82,12 @@ namespace SilverNBTLibrary
 		[Obsolete("Valueプロパティを使用してください")]
 		public override bool SetValue(object obj)
         {
-			int num;
+			int intValue;
 			// "12.0" fails to parse as an int, while a double 3.0 converts via "3" and succeeds.
 			// On failure the value is kept.
-			bool suc = Int32.TryParse(obj.ToString(), out num);
+			bool suc = Int32.TryParse(obj.ToString(), out intValue);
 			if(suc)
-                this._value = (int)num;
+                this._value = intValue;
 			return suc;
         }
 
@@ -162,12 +162,12 @@ namespace SilverNBTLibrary
         /// Long型として取得
         /// </summary>
         /// <returns></returns>
-		public long GetAsLong(){return (long)_value;}
+		public long GetAsLong(){return _value;}
         /// <summary>
 		/// int型として取得
         /// </summary>
         /// <returns></returns>
-        public int GetAsInt(){return (int)_value;}
+        public int GetAsInt(){return _value;}
         /// <summary>
 		/// short型として取得
         /// </summary>
@@ -182,12 +182,12 @@ namespace SilverNBTLibrary
 		/// double型として取得
         /// </summary>
         /// <returns></returns>
-        public double GetAsDouble(){return (double)_value;}
+        public double GetAsDouble(){return _value;}
         /// <summary>
 		/// float型として取得
         /// </summary>
         /// <returns></returns>
-        public float GetAsFloat(){	return (float)_value;}
+        public float GetAsFloat(){	return _value;}
 		#endregion
     }
 }
