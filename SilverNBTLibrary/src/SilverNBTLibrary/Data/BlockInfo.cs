@@ -86,15 +86,15 @@ namespace SilverNBTLibrary.Data {
 			for (int meta = 0; meta < _status.Length; meta++) {
 				if (_status[meta] != null) {
 					var tempState = GetProperties(meta);
-					bool flag = true;
+					bool matches = true;
 					foreach (string key in state.Keys) {
 						if (tempState.ContainsKey(key) &&
 							state[key] != tempState[key]) {
-							flag = false;
+							matches = false;
 							break;
 						}
 					}
-					if (flag) {
+					if (matches) {
 						return _status[meta].Metadata;
 					}
 				}

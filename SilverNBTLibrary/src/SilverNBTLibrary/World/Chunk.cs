@@ -225,9 +225,9 @@ namespace SilverNBTLibrary.World {
     /// <param name="metadata">The block's metadata to place here</param>
     /// <returns>True if the set was valid, false otherwise</returns>
     public virtual bool SetBlockId(int blockX, int blockY, int blockZ, int blockId, int metadata) {
-      // Despite its name, this holds the column's height-map value, not a block id. It is compared
-      // against blockY below to decide how lighting is refreshed.
-      int oldBlockId = _heightMap[blockZ << 4 | blockX];
+      // The column's height-map value, compared against blockY below to decide how lighting is
+      // refreshed.
+      int oldHeight = _heightMap[blockZ << 4 | blockX];
       int oldBlock = GetBlockId(blockX, blockY, blockZ);
       int oldBlockMeta = GetBlockMetadata(blockX, blockY, blockZ);
       // Writing the same id and metadata is a no-op and returns false. Nothing is marked modified
@@ -251,7 +251,7 @@ namespace SilverNBTLibrary.World {
         est = storageArrays[roundDiv16Y] = new ExtendedBlockStorage(roundDiv16Y << 4, !OwnerDimension.SkyFlag);
         // A new section at or above the old height can change the surface, so the whole sky map is
         // rebuilt below instead of updating a single column.
-        justCreated = blockY >= oldBlockId;
+        justCreated = blockY >= oldHeight;
       }
       est.SetBlockByExtId(blockX, blockY & 15, blockZ, blockId);
       est.SetExtBlockMetadata(blockX, blockY & 15, blockZ, metadata);
@@ -263,17 +263,17 @@ namespace SilverNBTLibrary.World {
       if (justCreated) {
         GenerateSkylightMap();
       } else {
-        int opacity0 = BlockData.GetLightOpacity(new BlockSet(oldBlock, oldBlockMeta));
-        int opacity1 = BlockData.GetLightOpacity(new BlockSet(blockId, metadata));
+        int oldOpacity = BlockData.GetLightOpacity(new BlockSet(oldBlock, oldBlockMeta));
+        int newOpacity = BlockData.GetLightOpacity(new BlockSet(blockId, metadata));
         // An opaque block placed at or above the current height raises the column surface.
-        if (opacity1 > 0 && blockY >= oldBlockId) {
+        if (newOpacity > 0 && blockY >= oldHeight) {
           RelightBlock(blockX, blockY + 1, blockZ);
-        } else if (blockY == oldBlockId - 1) {
+        } else if (blockY == oldHeight - 1) {
           RelightBlock(blockX, blockY, blockZ);
         }
         // When opacity changes in an already-lit spot, or opacity drops, the column is queued for
         // the deferred gap recheck.
-        if (opacity1 != opacity0 && (opacity1 < opacity0 || GetLightValue(LightType.Sky, blockX, blockY, blockZ) > 0
+        if (newOpacity != oldOpacity && (newOpacity < oldOpacity || GetLightValue(LightType.Sky, blockX, blockY, blockZ) > 0
                                      || GetLightValue(LightType.Block, blockX, blockY, blockZ) > 0)) {
           PropagateSkylightOcclusion(blockX, blockZ);
         }
@@ -519,7 +519,7 @@ namespace SilverNBTLibrary.World {
       var aest = new ExtendedBlockStorage[sectionCount];
       // Skylight arrays are read and kept only when the dimension's SkyFlag is false. The same
       // flag decides whether SkyLight is written back on save.
-      var flag = !dim.SkyFlag;
+      var hasSkylight = !dim.SkyFlag;
 
       ck._skyFlag = dim.SkyFlag;
       if (ctag.ContainsKey("DataVersion")) ck._dataVersion = ctag.GetInt("DataVersion");
@@ -530,7 +530,7 @@ namespace SilverNBTLibrary.World {
         // A section Y of 16 or more has no slot and is skipped. Since the byte is unsigned, there
         // is no negative case to handle.
         if (sectionY >= sectionCount) continue;
-        var slice = new ExtendedBlockStorage(sectionY << 4, flag);
+        var slice = new ExtendedBlockStorage(sectionY << 4, hasSkylight);
         slice.BlockLSBArray = sectionTag.GetByteArray("Blocks");
 
         if (sectionTag.ContainsKey("Add", NBTTagType.TAG_Byte_Array))
@@ -539,7 +539,7 @@ namespace SilverNBTLibrary.World {
         slice.BlockMetadataArray = new NibbleArray(sectionTag.GetByteArray("Data"), 4);
         slice.BlocklightArray = new NibbleArray(sectionTag.GetByteArray("BlockLight"), 4);
 
-        if (flag) slice.SkylightArray = new NibbleArray(sectionTag.GetByteArray("SkyLight"), 4);
+        if (hasSkylight) slice.SkylightArray = new NibbleArray(sectionTag.GetByteArray("SkyLight"), 4);
 
         // Invalid blocks are cleaned up before the section is installed, so later reads see only
         // the cleaned data.
@@ -807,13 +807,13 @@ namespace SilverNBTLibrary.World {
     public void GenerateSkylightMap() {
       int tfs = GetTopFilledSegment();
       _heightMapMinimum = int.MaxValue;
-      for (int veryTop256 = 0; veryTop256 < Length; ++veryTop256) {
-        for (int sixteenSection = 0; sixteenSection < Width; ++sixteenSection) {
+      for (int z = 0; z < Length; ++z) {
+        for (int x = 0; x < Width; ++x) {
           // Scans from the top of the highest filled section down. The height becomes the y just
           // above the first opaque block. A column with no opaque block keeps its previous value.
           for (int y = tfs + 16; y > 0; --y) {
-            if (GetOpacityLevel(sixteenSection, y - 1, veryTop256) != 0) {
-              _heightMap[veryTop256 << 4 | sixteenSection] = y;
+            if (GetOpacityLevel(x, y - 1, z) != 0) {
+              _heightMap[z << 4 | x] = y;
               _heightMapMinimum = Math.Min(_heightMapMinimum, y);
               break;
             }
@@ -822,7 +822,7 @@ namespace SilverNBTLibrary.World {
             int skyLevel = 15;
             int pos = tfs + 15;
             do {
-              int opacity = GetOpacityLevel(sixteenSection, pos, veryTop256);
+              int opacity = GetOpacityLevel(x, pos, z);
               // Full skylight passes through air until the first block absorbs some. After that,
               // every block, air included, costs at least 1.
               if (opacity == 0 && skyLevel != 15) {
@@ -832,7 +832,7 @@ namespace SilverNBTLibrary.World {
               if (skyLevel > 0) {
                 ExtendedBlockStorage etbHigh = storageArrays[pos >> 4];
                 if (etbHigh != null) {
-                  etbHigh.SetExtSkylightValue(sixteenSection, pos & 15, veryTop256, skyLevel);
+                  etbHigh.SetExtSkylightValue(x, pos & 15, z, skyLevel);
                 }
               }
               --pos;
@@ -1078,22 +1078,22 @@ namespace SilverNBTLibrary.World {
     /// <returns>Whether the lighting was updated successfully</returns>
     private bool LineLightCheck(int x, int z) {
       int hm = GetTopFilledSegment();
-      bool intPass1 = false;
-      bool intPass2 = false;
+      bool pastFirstOpaque = false;
+      bool pastFullyOpaque = false;
       int y = hm + 16 - 1;
       // Works down from the top until below y 63 and past a fully opaque block. Every air block
       // under the first opaque one gets a light update. A failed update aborts the pass and
       // returns false.
-      for (; y > 63 || (y > 0 && !intPass2); y--) {
+      for (; y > 63 || (y > 0 && !pastFullyOpaque); y--) {
         int opacityCurr = GetOpacityLevel(x, y, z);
         if (opacityCurr == 255 && y < 63) {
-          intPass2 = true;
+          pastFullyOpaque = true;
         }
-        if (!intPass1 && opacityCurr > 0) {
-          intPass1 = true;
+        if (!pastFirstOpaque && opacityCurr > 0) {
+          pastFirstOpaque = true;
           continue;
         }
-        if (intPass1 && opacityCurr == 0 && !dimWorld.LightUpdate(_chunkX * 16 + x, y, _chunkZ * 16 + z)) {
+        if (pastFirstOpaque && opacityCurr == 0 && !dimWorld.LightUpdate(_chunkX * 16 + x, y, _chunkZ * 16 + z)) {
           return false;
         }
       }
@@ -1203,7 +1203,7 @@ namespace SilverNBTLibrary.World {
 
       var nbttaglist = new NBTTagList("Sections", NBTTagType.TAG_Compound);
 
-      bool flag = !dimWorld.SkyFlag;
+      bool hasSkylight = !dimWorld.SkyFlag;
       foreach (var est in StorageArrays) {
         if (est != null) {
           var nbtc = new NBTTagCompound();
@@ -1217,7 +1217,7 @@ namespace SilverNBTLibrary.World {
           nbtc.Add("Data", est.BlockMetadataArray.Data);
           nbtc.Add("BlockLight", est.BlocklightArray.Data);
 
-          if (flag) {
+          if (hasSkylight) {
             nbtc.Add("SkyLight", est.SkylightArray.Data);
           } else {
             // A dimension without skylight still writes a SkyLight array, all zeros and the same

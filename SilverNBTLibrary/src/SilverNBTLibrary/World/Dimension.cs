@@ -454,21 +454,21 @@ public class Dimension : IDisposable
     {
         if (IsValidPosition(blockX, blockY, blockZ))
         {
-            var chunked = GetChunkFromChunkCoords(blockX >> 4, blockZ >> 4);
-            if (chunked == null)
+            var chunk = GetChunkFromChunkCoords(blockX >> 4, blockZ >> 4);
+            if (chunk == null)
             {
                 return false;
             }
 
-            var flag = chunked.SetBlockId(blockX & 15, blockY, blockZ & 15, blockId, metadata);
+            var changed = chunk.SetBlockId(blockX & 15, blockY, blockZ & 15, blockId, metadata);
 
             // Light is recalculated only when the chunk reported an actual change.
-            if (flag && _autoLighting)
+            if (changed && _autoLighting)
             {
                 LightUpdate(blockX, blockY, blockZ);
             }
 
-            return flag;
+            return changed;
         }
 
         return false;
@@ -478,8 +478,8 @@ public class Dimension : IDisposable
     {
         if (IsValidPosition(blockX, blockY, blockZ))
         {
-            var chunked = GetChunkFromChunkCoords(blockX >> 4, blockZ >> 4);
-            return chunked != null && chunked.SetBlockMetadata(blockX & 15, blockY, blockZ & 15, metadata);
+            var chunk = GetChunkFromChunkCoords(blockX >> 4, blockZ >> 4);
+            return chunk != null && chunk.SetBlockMetadata(blockX & 15, blockY, blockZ & 15, metadata);
         }
 
         return false;
@@ -497,15 +497,15 @@ public class Dimension : IDisposable
     {
         if (IsValidPosition(blockX, blockY, blockZ))
         {
-            var chunked = GetChunkFromChunkCoords(blockX >> 4, blockZ >> 4);
-            if (chunked == null)
+            var chunk = GetChunkFromChunkCoords(blockX >> 4, blockZ >> 4);
+            if (chunk == null)
             {
                 // Without a chunk, the enum's numeric value is returned as a default light level.
                 return (int)light;
             }
             else
             {
-                return chunked.GetLightValue(light, blockX & 15, blockY, blockZ & 15);
+                return chunk.GetLightValue(light, blockX & 15, blockY, blockZ & 15);
             }
         }
 
@@ -582,17 +582,17 @@ public class Dimension : IDisposable
 
     public bool LightUpdate(int blockX, int blockY, int blockZ)
     {
-        var flag = false;
+        var updated = false;
         // Sky light is recalculated only when SkyFlag is false; block light is always
         // recalculated.
         if (!SkyFlag)
         {
-            flag |= UpdateLightByType(LightType.Sky, blockX, blockY, blockZ);
+            updated |= UpdateLightByType(LightType.Sky, blockX, blockY, blockZ);
         }
 
-        flag |= UpdateLightByType(LightType.Block, blockX, blockY, blockZ);
+        updated |= UpdateLightByType(LightType.Block, blockX, blockY, blockZ);
 
-        return flag;
+        return updated;
     }
 
     /// <summary>
@@ -612,38 +612,38 @@ public class Dimension : IDisposable
             return false;
         }
 
-        var length = 0;
-        var num1 = 0;
+        var readIndex = 0;
+        var writeIndex = 0;
         var savedlv = GetSavedLightValue(lightType, blockX, blockY, blockZ);
         var newlv = GetRawLight(blockX, blockY, blockZ, lightType);
 
-        int x, y, z, j1, l1, px, py, pz;
-        int packedXYZ, numBit;
+        int x, y, z, currentLight, rawLight, px, py, pz;
+        int packedXYZ, queuedLight;
         if (newlv > savedlv)
         {
             // 133152 packs offset (32,32,32), which is the origin block, with light 0. Layout: 6
             // bits each for x, y, z offset plus 32, then the light level from bit 18.
-            lightUpdateBlockList[num1++] = 133152;
+            lightUpdateBlockList[writeIndex++] = 133152;
         }
         else if (newlv < savedlv)
         {
             // Darkening pass: queue the origin with its old level, then spread outward, zeroing
             // every neighbour whose light was exactly the source level minus the neighbour's
             // opacity (at least 1), since that light could only have come from here.
-            lightUpdateBlockList[num1++] = 133152 | savedlv << 18;
+            lightUpdateBlockList[writeIndex++] = 133152 | savedlv << 18;
 
-            while (length < num1)
+            while (readIndex < writeIndex)
             {
-                packedXYZ = lightUpdateBlockList[length++];
+                packedXYZ = lightUpdateBlockList[readIndex++];
                 x = (packedXYZ & 63) - 32 + blockX;
                 y = (packedXYZ >> 6 & 63) - 32 + blockY;
                 z = (packedXYZ >> 12 & 63) - 32 + blockZ;
-                numBit = packedXYZ >> 18 & 15;
-                j1 = GetSavedLightValue(lightType, x, y, z);
-                if (j1 == numBit)
+                queuedLight = packedXYZ >> 18 & 15;
+                currentLight = GetSavedLightValue(lightType, x, y, z);
+                if (currentLight == queuedLight)
                 {
                     SetLightValue(lightType, x, y, z, 0);
-                    if (numBit > 0)
+                    if (queuedLight > 0)
                     {
                         px = Math.Abs(x - blockX);
                         py = Math.Abs(y - blockY);
@@ -657,11 +657,11 @@ public class Dimension : IDisposable
                                 var nextX = x + Facing.OffsetsXForSide[i];
                                 var nextY = y + Facing.OffsetsYForSide[i];
                                 var nextZ = z + Facing.OffsetsZForSide[i];
-                                var k2 = Math.Max(1, BlockData.GetLightOpacity(GetBlockSet(nextX, nextY, nextZ)));
-                                j1 = GetSavedLightValue(lightType, nextX, nextY, nextZ);
-                                if (j1 == numBit - k2 && num1 < lightUpdateBlockList.Length)
+                                var opacity = Math.Max(1, BlockData.GetLightOpacity(GetBlockSet(nextX, nextY, nextZ)));
+                                currentLight = GetSavedLightValue(lightType, nextX, nextY, nextZ);
+                                if (currentLight == queuedLight - opacity && writeIndex < lightUpdateBlockList.Length)
                                 {
-                                    lightUpdateBlockList[num1++] = nextX - blockX + 32 | nextY - blockY + 32 << 6 | nextZ - blockZ + 32 << 12 | numBit - k2 << 18;
+                                    lightUpdateBlockList[writeIndex++] = nextX - blockX + 32 | nextY - blockY + 32 << 6 | nextZ - blockZ + 32 << 12 | queuedLight - opacity << 18;
                                 }
                             }
                         }
@@ -671,21 +671,21 @@ public class Dimension : IDisposable
 
             // The zeroed cells stay in the list, and the brightening loop below replays them from
             // the start to relight them.
-            length = 0;
+            readIndex = 0;
         }
 
-        while (length < num1)
+        while (readIndex < writeIndex)
         {
-            packedXYZ = lightUpdateBlockList[length++];
+            packedXYZ = lightUpdateBlockList[readIndex++];
             x = (packedXYZ & 63) - 32 + blockX;
             y = (packedXYZ >> 6 & 63) - 32 + blockY;
             z = (packedXYZ >> 12 & 63) - 32 + blockZ;
-            j1 = GetSavedLightValue(lightType, x, y, z);
-            l1 = GetRawLight(x, y, z, lightType);
-            if (l1 != j1)
+            currentLight = GetSavedLightValue(lightType, x, y, z);
+            rawLight = GetRawLight(x, y, z, lightType);
+            if (rawLight != currentLight)
             {
-                SetLightValue(lightType, x, y, z, l1);
-                if (l1 > j1)
+                SetLightValue(lightType, x, y, z, rawLight);
+                if (rawLight > currentLight)
                 {
                     px = Math.Abs(x - blockX);
                     py = Math.Abs(y - blockY);
@@ -693,41 +693,41 @@ public class Dimension : IDisposable
                     // Leaves room for the up to six neighbours pushed per cell, so the fixed
                     // 32768-entry buffer cannot overflow. When it is nearly full, further
                     // spreading is dropped.
-                    bool isNotCrash = num1 < lightUpdateBlockList.Length - 6;
+                    bool isNotCrash = writeIndex < lightUpdateBlockList.Length - 6;
                     if (px + py + pz < 17)
                     {
                         if (isNotCrash)
                         {
-                            if (GetSavedLightValue(lightType, x - 1, y, z) < l1)
+                            if (GetSavedLightValue(lightType, x - 1, y, z) < rawLight)
                             {
                                 // Neighbours are queued only if they are currently darker than the
                                 // new level.
-                                lightUpdateBlockList[num1++] = x - 1 - blockX + 32 + (y - blockY + 32 << 6) + (z - blockZ + 32 << 12);
+                                lightUpdateBlockList[writeIndex++] = x - 1 - blockX + 32 + (y - blockY + 32 << 6) + (z - blockZ + 32 << 12);
                             }
 
-                            if (GetSavedLightValue(lightType, x + 1, y, z) < l1)
+                            if (GetSavedLightValue(lightType, x + 1, y, z) < rawLight)
                             {
-                                lightUpdateBlockList[num1++] = x + 1 - blockX + 32 + (y - blockY + 32 << 6) + (z - blockZ + 32 << 12);
+                                lightUpdateBlockList[writeIndex++] = x + 1 - blockX + 32 + (y - blockY + 32 << 6) + (z - blockZ + 32 << 12);
                             }
 
-                            if (GetSavedLightValue(lightType, x, y - 1, z) < l1)
+                            if (GetSavedLightValue(lightType, x, y - 1, z) < rawLight)
                             {
-                                lightUpdateBlockList[num1++] = x - blockX + 32 + (y - 1 - blockY + 32 << 6) + (z - blockZ + 32 << 12);
+                                lightUpdateBlockList[writeIndex++] = x - blockX + 32 + (y - 1 - blockY + 32 << 6) + (z - blockZ + 32 << 12);
                             }
 
-                            if (GetSavedLightValue(lightType, x, y + 1, z) < l1)
+                            if (GetSavedLightValue(lightType, x, y + 1, z) < rawLight)
                             {
-                                lightUpdateBlockList[num1++] = x - blockX + 32 + (y + 1 - blockY + 32 << 6) + (z - blockZ + 32 << 12);
+                                lightUpdateBlockList[writeIndex++] = x - blockX + 32 + (y + 1 - blockY + 32 << 6) + (z - blockZ + 32 << 12);
                             }
 
-                            if (GetSavedLightValue(lightType, x, y, z - 1) < l1)
+                            if (GetSavedLightValue(lightType, x, y, z - 1) < rawLight)
                             {
-                                lightUpdateBlockList[num1++] = x - blockX + 32 + (y - blockY + 32 << 6) + (z - 1 - blockZ + 32 << 12);
+                                lightUpdateBlockList[writeIndex++] = x - blockX + 32 + (y - blockY + 32 << 6) + (z - 1 - blockZ + 32 << 12);
                             }
 
-                            if (GetSavedLightValue(lightType, x, y, z + 1) < l1)
+                            if (GetSavedLightValue(lightType, x, y, z + 1) < rawLight)
                             {
-                                lightUpdateBlockList[num1++] = x - blockX + 32 + (y - blockY + 32 << 6) + (z + 1 - blockZ + 32 << 12);
+                                lightUpdateBlockList[writeIndex++] = x - blockX + 32 + (y - blockY + 32 << 6) + (z + 1 - blockZ + 32 << 12);
                             }
                         }
                     }
