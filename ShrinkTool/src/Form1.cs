@@ -23,15 +23,15 @@ public class Form1 : Form
 
     private GroupBox groupBox2;
 
-    private CheckBox checkBox2;
+    private CheckBox checkOnlySurface;
 
-    private CheckBox checkBox1;
+    private CheckBox checkInvisible;
 
     private GroupBox groupBox3;
 
-    private RadioButton radioButton6;
+    private RadioButton radioSchematic;
 
-    private RadioButton radioButton5;
+    private RadioButton radioStructureBlock;
 
     private Panel panel1;
 
@@ -71,7 +71,7 @@ public class Form1 : Form
             // The output goes beside the input with "shurinked." and the extension picked on the
             // form. For example, "house.nbt" becomes "houseshurinked.schematic" when schematic
             // output is selected. The input type does not decide the extension.
-            string path = Path.GetDirectoryName(files[i]) + "\\" + Path.GetFileNameWithoutExtension(files[i]) + "shurinked." + (radioButton5.Checked ? "nbt" : "schematic");
+            string path = Path.GetDirectoryName(files[i]) + "\\" + Path.GetFileNameWithoutExtension(files[i]) + "shurinked." + (radioStructureBlock.Checked ? "nbt" : "schematic");
             // Only the ".schematic" suffix selects the schematic loader. Every other dropped file
             // is read as a structure template.
             if (files[i].EndsWith(".schematic"))
@@ -181,15 +181,15 @@ public class Form1 : Form
                     double offsetY = 0.0;
                     if (radioHead.Checked)
                     {
-                        double scale = (scaleY = 0.625);
-                        scaleZ = scale;
-                        scaleX = scale;
+                        scaleX = 0.625;
+                        scaleZ = 0.625;
+                        scaleY = 0.625;
                         offsetY = 1.75;
                         if (fullName == "minecraft:skull")
                         {
-                            double skullScale = (scaleY = 0.595);
-                            scaleZ = skullScale;
-                            scaleX = skullScale;
+                            scaleX = 0.595;
+                            scaleZ = 0.595;
+                            scaleY = 0.595;
                             offsetY = 1.65;
                         }
                     }
@@ -236,19 +236,19 @@ public class Form1 : Form
                     // Each block index becomes a stand position scaled by the chosen mode, shifted
                     // 0.25 on X and Z. For example, with Handheld (0.37) and i=2, x = 2*0.37 +
                     // 0.25 = 0.99. With k=0, z = 0.25.
-                    double x = (double)i * scaleX + 0.0 + 0.25;
+                    double x = i * scaleX + 0.25;
                     // Y is lowered by offsetY before scaling, so low layers can land below zero.
                     // For example, Head at j=0 gives (0 - 1.75) * 0.625 = -1.09375. maxY starts at
                     // 0, so negative values never raise the size.
-                    double y = (((double)j - offsetY - 0.0) * scaleY + 0.0);
-                    double z = (double)k * scaleZ + 0.0 + 0.25;
-                    bool flag = true;
+                    double y = (j - offsetY) * scaleY;
+                    double z = k * scaleZ + 0.25;
+                    bool keep = true;
                     // With the surface option on, a block passes only when CheckSolid is false.
-                    if (checkBox2.Checked)
+                    if (checkOnlySurface.Checked)
                     {
-                        flag = !CheckSolid(i, j, k, sb);
+                        keep = !CheckSolid(i, j, k, sb);
                     }
-                    if (flag)
+                    if (keep)
                     {
                         entities.Add(GenArmorStand(i, j, k, x, y, z, fullName, sb.GetBlockMetadata(i, j, k)));
                         maxX = Math.Max(maxX, x);
@@ -258,7 +258,7 @@ public class Form1 : Form
                 }
             }
         }
-        if (radioButton5.Checked)
+        if (radioStructureBlock.Checked)
         {
             // Bounds are the ceiling of the largest stand position, with at least 1 per axis. An
             // empty input, or one where every stand is filtered out, still yields a 1x1x1
@@ -271,9 +271,9 @@ public class Form1 : Form
             return structureTemplate;
         }
         Schematic schematic = new Schematic(Math.Max(1, (int)Math.Ceiling(maxX)), Math.Max(1, (int)Math.Ceiling(maxY)), Math.Max(1, (int)Math.Ceiling(maxZ)));
-        foreach (SilverNBTLibrary.NBTTagCompound item2 in entities)
+        foreach (SilverNBTLibrary.NBTTagCompound item in entities)
         {
-            schematic.Entities.Add(item2);
+            schematic.Entities.Add(item);
         }
         return schematic;
     }
@@ -289,7 +289,7 @@ public class Form1 : Form
         armorStand.Add("NoGravity", (byte)1);
         // Visibility follows the Invisible checkbox. Gravity is always off, and the stand is
         // always persistent and invulnerable.
-        armorStand.Add("Invisible", (byte)(checkBox1.Checked ? 1 : 0));
+        armorStand.Add("Invisible", (byte)(checkInvisible.Checked ? 1 : 0));
         armorStand.Add("PersistenceRequired", (byte)1);
         armorStand.Add("Invulnerable", (byte)1);
         SilverNBTLibrary.NBTTagCompound item = new SilverNBTLibrary.NBTTagCompound();
@@ -364,11 +364,11 @@ public class Form1 : Form
         radioHandheld = new System.Windows.Forms.RadioButton();
         radioSmallHandheld = new System.Windows.Forms.RadioButton();
         groupBox2 = new System.Windows.Forms.GroupBox();
-        checkBox1 = new System.Windows.Forms.CheckBox();
-        checkBox2 = new System.Windows.Forms.CheckBox();
+        checkInvisible = new System.Windows.Forms.CheckBox();
+        checkOnlySurface = new System.Windows.Forms.CheckBox();
         groupBox3 = new System.Windows.Forms.GroupBox();
-        radioButton5 = new System.Windows.Forms.RadioButton();
-        radioButton6 = new System.Windows.Forms.RadioButton();
+        radioStructureBlock = new System.Windows.Forms.RadioButton();
+        radioSchematic = new System.Windows.Forms.RadioButton();
         panel1 = new System.Windows.Forms.Panel();
         label1 = new System.Windows.Forms.Label();
         groupBox1.SuspendLayout();
@@ -416,54 +416,54 @@ public class Form1 : Form
         radioSmallHandheld.TabIndex = 3;
         radioSmallHandheld.Text = "Small Handheld";
         radioSmallHandheld.UseVisualStyleBackColor = true;
-        groupBox2.Controls.Add(checkBox2);
-        groupBox2.Controls.Add(checkBox1);
+        groupBox2.Controls.Add(checkOnlySurface);
+        groupBox2.Controls.Add(checkInvisible);
         groupBox2.Location = new System.Drawing.Point(12, 84);
         groupBox2.Name = "groupBox2";
         groupBox2.Size = new System.Drawing.Size(224, 73);
         groupBox2.TabIndex = 1;
         groupBox2.TabStop = false;
         groupBox2.Text = "Options";
-        checkBox1.AutoSize = true;
-        checkBox1.Checked = true;
-        checkBox1.CheckState = System.Windows.Forms.CheckState.Checked;
-        checkBox1.Location = new System.Drawing.Point(6, 18);
-        checkBox1.Name = "checkBox1";
-        checkBox1.Size = new System.Drawing.Size(66, 16);
-        checkBox1.TabIndex = 0;
-        checkBox1.Text = "Invisible";
-        checkBox1.UseVisualStyleBackColor = true;
-        checkBox2.AutoSize = true;
-        checkBox2.Location = new System.Drawing.Point(6, 40);
-        checkBox2.Name = "checkBox2";
-        checkBox2.Size = new System.Drawing.Size(140, 16);
-        checkBox2.TabIndex = 1;
-        checkBox2.Text = "Lighten - Only surface";
-        checkBox2.UseVisualStyleBackColor = true;
-        groupBox3.Controls.Add(radioButton6);
-        groupBox3.Controls.Add(radioButton5);
+        checkInvisible.AutoSize = true;
+        checkInvisible.Checked = true;
+        checkInvisible.CheckState = System.Windows.Forms.CheckState.Checked;
+        checkInvisible.Location = new System.Drawing.Point(6, 18);
+        checkInvisible.Name = "checkInvisible";
+        checkInvisible.Size = new System.Drawing.Size(66, 16);
+        checkInvisible.TabIndex = 0;
+        checkInvisible.Text = "Invisible";
+        checkInvisible.UseVisualStyleBackColor = true;
+        checkOnlySurface.AutoSize = true;
+        checkOnlySurface.Location = new System.Drawing.Point(6, 40);
+        checkOnlySurface.Name = "checkOnlySurface";
+        checkOnlySurface.Size = new System.Drawing.Size(140, 16);
+        checkOnlySurface.TabIndex = 1;
+        checkOnlySurface.Text = "Lighten - Only surface";
+        checkOnlySurface.UseVisualStyleBackColor = true;
+        groupBox3.Controls.Add(radioSchematic);
+        groupBox3.Controls.Add(radioStructureBlock);
         groupBox3.Location = new System.Drawing.Point(12, 163);
         groupBox3.Name = "groupBox3";
         groupBox3.Size = new System.Drawing.Size(224, 78);
         groupBox3.TabIndex = 2;
         groupBox3.TabStop = false;
         groupBox3.Text = "Output";
-        radioButton5.AutoSize = true;
-        radioButton5.Checked = true;
-        radioButton5.Location = new System.Drawing.Point(6, 18);
-        radioButton5.Name = "radioButton5";
-        radioButton5.Size = new System.Drawing.Size(141, 16);
-        radioButton5.TabIndex = 0;
-        radioButton5.TabStop = true;
-        radioButton5.Text = "*.nbt - Structure Block";
-        radioButton5.UseVisualStyleBackColor = true;
-        radioButton6.AutoSize = true;
-        radioButton6.Location = new System.Drawing.Point(6, 40);
-        radioButton6.Name = "radioButton6";
-        radioButton6.Size = new System.Drawing.Size(196, 16);
-        radioButton6.TabIndex = 1;
-        radioButton6.Text = "*.schematic - MC Edit and others";
-        radioButton6.UseVisualStyleBackColor = true;
+        radioStructureBlock.AutoSize = true;
+        radioStructureBlock.Checked = true;
+        radioStructureBlock.Location = new System.Drawing.Point(6, 18);
+        radioStructureBlock.Name = "radioStructureBlock";
+        radioStructureBlock.Size = new System.Drawing.Size(141, 16);
+        radioStructureBlock.TabIndex = 0;
+        radioStructureBlock.TabStop = true;
+        radioStructureBlock.Text = "*.nbt - Structure Block";
+        radioStructureBlock.UseVisualStyleBackColor = true;
+        radioSchematic.AutoSize = true;
+        radioSchematic.Location = new System.Drawing.Point(6, 40);
+        radioSchematic.Name = "radioSchematic";
+        radioSchematic.Size = new System.Drawing.Size(196, 16);
+        radioSchematic.TabIndex = 1;
+        radioSchematic.Text = "*.schematic - MC Edit and others";
+        radioSchematic.UseVisualStyleBackColor = true;
         panel1.AllowDrop = true;
         panel1.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
         panel1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;

@@ -47,8 +47,8 @@ namespace SilverNBTLibrary.Tests
                 form.Show();
                 Assert.Equal("ShrinkTool", form.Text);
                 Assert.True(((RadioButton)form.Controls.Find("radioHandheld", true).Single()).Checked);
-                Assert.True(((CheckBox)form.Controls.Find("checkBox1", true).Single()).Checked);
-                Assert.True(((RadioButton)form.Controls.Find("radioButton5", true).Single()).Checked);
+                Assert.True(((CheckBox)form.Controls.Find("checkInvisible", true).Single()).Checked);
+                Assert.True(((RadioButton)form.Controls.Find("radioStructureBlock", true).Single()).Checked);
                 Assert.True(form.Controls.Find("panel1", true).Single().AllowDrop);
             }
         }
@@ -97,8 +97,8 @@ namespace SilverNBTLibrary.Tests
             using (var form = new Form1())
             {
                 Pick(form, "radioSmallHead", true);
-                Pick(form, "checkBox1", false);
-                Pick(form, "radioButton6", true);
+                Pick(form, "checkInvisible", false);
+                Pick(form, "radioSchematic", true);
                 Drop(form, input);
             }
 
@@ -125,7 +125,7 @@ namespace SilverNBTLibrary.Tests
 
             using (var form = new Form1())
             {
-                Pick(form, "checkBox2", true);
+                Pick(form, "checkOnlySurface", true);
                 Drop(form, input);
             }
 
