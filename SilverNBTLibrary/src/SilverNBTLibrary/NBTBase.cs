@@ -207,7 +207,7 @@ namespace SilverNBTLibrary
             // Layout is one id byte, then the name and the payload for every id except 0. TAG_End
             // is written as the id byte alone. ReadNamedTag reads in the same order.
             StreamHelper.WriteHelper(bw, tag.GetId());
-            if (tag.GetId() == 0)
+            if (tag.GetId() == END)
             {
                 return;
             }

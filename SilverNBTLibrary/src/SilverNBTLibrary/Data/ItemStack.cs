@@ -78,12 +78,12 @@ namespace SilverNBTLibrary.Data
                 {
                     // 10 is the compound tag id, and 8 below is the string id. An entry with the
                     // right name but another type counts as absent, and the getter returns null.
-                    if (_itemTagCompound.ContainsKey("display", 10))
+                    if (_itemTagCompound.ContainsKey("display", NBTTagType.TAG_Compound))
                     {
                         NBTTagCompound displayCompound = _itemTagCompound.GetCompound("display");
                         if (displayCompound != null)
                         {
-                            if (displayCompound.ContainsKey("Name", 8))
+                            if (displayCompound.ContainsKey("Name", NBTTagType.TAG_String))
                             {
                                 return displayCompound.GetString("Name");
                             }
@@ -100,7 +100,7 @@ namespace SilverNBTLibrary.Data
                 {
                     _itemTagCompound = new NBTTagCompound();
                 }
-                if (!_itemTagCompound.ContainsKey("display", 10))
+                if (!_itemTagCompound.ContainsKey("display", NBTTagType.TAG_Compound))
                 {
                     _itemTagCompound.Add("display", new NBTTagCompound());
                 }
@@ -183,7 +183,7 @@ namespace SilverNBTLibrary.Data
             }
 
             // Without a compound "tag" entry the current tag is kept; after FromNBT it stays null.
-            if (compound.ContainsKey("tag", 10))
+            if (compound.ContainsKey("tag", NBTTagType.TAG_Compound))
             {
                 _itemTagCompound = compound.GetCompound("tag");
             }
