@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
+using SilverNBTLibrary;
 using SilverNBTLibrary.Data;
 using SilverNBTLibrary.Structure;
 
@@ -78,7 +79,7 @@ public class Form1 : Form
             {
                 try
                 {
-                    structure = Schematic.LoadFromNBT(SilverNBTLibrary.NBTFile.LoadFromFile(files[i]));
+                    structure = Schematic.LoadFromNBT(NBTFile.LoadFromFile(files[i]));
                 }
                 catch (Exception ex)
                 {
@@ -89,12 +90,12 @@ public class Form1 : Form
             {
                 try
                 {
-                    structure = StructureTemplate.LoadFromNBT(SilverNBTLibrary.NBTFile.LoadFromFile(files[i]));
+                    structure = StructureTemplate.LoadFromNBT(NBTFile.LoadFromFile(files[i]));
                     ((StructureTemplate)structure).DataVersion = 1139;
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(ex2.Message);
+                    MessageBox.Show(ex.Message);
                 }
             }
             // A load failure has already been shown to the user. A shrinking or saving failure is
@@ -104,11 +105,11 @@ public class Form1 : Form
                 try
                 {
                     StructualBase shrunk = Shrink(structure);
-                    SilverNBTLibrary.NBTFile.SaveToFile(path, shrunk.SaveToNBT(), true);
+                    NBTFile.SaveToFile(path, shrunk.SaveToNBT(), true);
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(ex3.Message);
+                    MessageBox.Show(ex.Message);
                 }
             }
         }
@@ -158,7 +159,7 @@ public class Form1 : Form
     /// </summary>
     private StructualBase Shrink(StructualBase sb)
     {
-        SilverNBTLibrary.NBTTagList entities = new SilverNBTLibrary.NBTTagList("Entities", SilverNBTLibrary.NBTTagType.TAG_Compound);
+        NBTTagList entities = new NBTTagList("Entities", NBTTagType.TAG_Compound);
         double maxX = 0.0;
         double maxY = 0.0;
         double maxZ = 0.0;
@@ -264,14 +265,14 @@ public class Form1 : Form
             // empty input, or one where every stand is filtered out, still yields a 1x1x1
             // container. The shrunk output carries stands only and no blocks.
             StructureTemplate structureTemplate = new StructureTemplate(Math.Max(1, (int)Math.Ceiling(maxX)), Math.Max(1, (int)Math.Ceiling(maxY)), Math.Max(1, (int)Math.Ceiling(maxZ)));
-            foreach (SilverNBTLibrary.NBTTagCompound item in entities)
+            foreach (NBTTagCompound item in entities)
             {
                 structureTemplate.Entities.Add(item);
             }
             return structureTemplate;
         }
         Schematic schematic = new Schematic(Math.Max(1, (int)Math.Ceiling(maxX)), Math.Max(1, (int)Math.Ceiling(maxY)), Math.Max(1, (int)Math.Ceiling(maxZ)));
-        foreach (SilverNBTLibrary.NBTTagCompound item in entities)
+        foreach (NBTTagCompound item in entities)
         {
             schematic.Entities.Add(item);
         }
@@ -282,9 +283,9 @@ public class Form1 : Form
     /// x, y and z are block indices and are not written. k, l and m are the world position stored
     /// in "Pos".
     /// </summary>
-    private SilverNBTLibrary.NBTTagCompound GenArmorStand(int x, int y, int z, double k, double l, double m, string block, int damage)
+    private NBTTagCompound GenArmorStand(int x, int y, int z, double k, double l, double m, string block, int damage)
     {
-        SilverNBTLibrary.NBTTagCompound armorStand = new SilverNBTLibrary.NBTTagCompound();
+        NBTTagCompound armorStand = new NBTTagCompound();
         armorStand.Add("id", "minecraft:armor_stand");
         armorStand.Add("NoGravity", (byte)1);
         // Visibility follows the Invisible checkbox. Gravity is always off, and the stand is
@@ -292,17 +293,17 @@ public class Form1 : Form
         armorStand.Add("Invisible", (byte)(checkInvisible.Checked ? 1 : 0));
         armorStand.Add("PersistenceRequired", (byte)1);
         armorStand.Add("Invulnerable", (byte)1);
-        SilverNBTLibrary.NBTTagCompound item = new SilverNBTLibrary.NBTTagCompound();
+        NBTTagCompound item = new NBTTagCompound();
         if (radioHandheld.Checked || radioSmallHandheld.Checked)
         {
             item.Add("id", block);
             item.Add("Damage", (short)damage);
             item.Add("Count", (byte)1);
             // The first HandItems entry is the main hand, and the second is left empty.
-            armorStand.Add(new SilverNBTLibrary.NBTTagList("HandItems", SilverNBTLibrary.NBTTagType.TAG_Compound)
+            armorStand.Add(new NBTTagList("HandItems", NBTTagType.TAG_Compound)
             {
                 item,
-                new SilverNBTLibrary.NBTTagCompound()
+                new NBTTagCompound()
             });
         }
         if (radioHead.Checked || radioSmallHead.Checked)
@@ -311,15 +312,15 @@ public class Form1 : Form
             item.Add("Damage", (short)damage);
             item.Add("Count", (byte)1);
             // ArmorItems runs from feet to head, so the block goes in the fourth, head slot.
-            armorStand.Add(new SilverNBTLibrary.NBTTagList("ArmorItems", SilverNBTLibrary.NBTTagType.TAG_Compound)
+            armorStand.Add(new NBTTagList("ArmorItems", NBTTagType.TAG_Compound)
             {
-                new SilverNBTLibrary.NBTTagCompound(),
-                new SilverNBTLibrary.NBTTagCompound(),
-                new SilverNBTLibrary.NBTTagCompound(),
+                new NBTTagCompound(),
+                new NBTTagCompound(),
+                new NBTTagCompound(),
                 item
             });
         }
-        SilverNBTLibrary.NBTTagCompound pose = new SilverNBTLibrary.NBTTagCompound("Pose");
+        NBTTagCompound pose = new NBTTagCompound("Pose");
         if (radioSmallHead.Checked || radioSmallHandheld.Checked)
         {
             armorStand.Add("Small", (byte)1);
@@ -327,22 +328,22 @@ public class Form1 : Form
         // The arm pose is set only for handheld modes. Head modes get an empty Pose compound.
         if (radioHandheld.Checked || radioSmallHandheld.Checked)
         {
-            SilverNBTLibrary.NBTTagList rightArm = new SilverNBTLibrary.NBTTagList("RightArm", SilverNBTLibrary.NBTTagType.TAG_Float);
-            rightArm.Add(new SilverNBTLibrary.NBTTagFloat(-14.05f));
-            rightArm.Add(new SilverNBTLibrary.NBTTagFloat(-46f));
-            rightArm.Add(new SilverNBTLibrary.NBTTagFloat(0f));
+            NBTTagList rightArm = new NBTTagList("RightArm", NBTTagType.TAG_Float);
+            rightArm.Add(new NBTTagFloat(-14.05f));
+            rightArm.Add(new NBTTagFloat(-46f));
+            rightArm.Add(new NBTTagFloat(0f));
             pose.Add(rightArm);
         }
         armorStand.Add("Pose", pose);
-        armorStand.Add(new SilverNBTLibrary.NBTTagList("Rotation", SilverNBTLibrary.NBTTagType.TAG_Float)
+        armorStand.Add(new NBTTagList("Rotation", NBTTagType.TAG_Float)
         {
-            new SilverNBTLibrary.NBTTagFloat(0f),
-            new SilverNBTLibrary.NBTTagFloat(0f)
+            new NBTTagFloat(0f),
+            new NBTTagFloat(0f)
         });
-        SilverNBTLibrary.NBTTagList position = new SilverNBTLibrary.NBTTagList("Pos", SilverNBTLibrary.NBTTagType.TAG_Double);
-        position.Add(new SilverNBTLibrary.NBTTagDouble(k));
-        position.Add(new SilverNBTLibrary.NBTTagDouble(l));
-        position.Add(new SilverNBTLibrary.NBTTagDouble(m));
+        NBTTagList position = new NBTTagList("Pos", NBTTagType.TAG_Double);
+        position.Add(new NBTTagDouble(k));
+        position.Add(new NBTTagDouble(l));
+        position.Add(new NBTTagDouble(m));
         armorStand.Add(position);
         return armorStand;
     }

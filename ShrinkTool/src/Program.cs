@@ -10,7 +10,7 @@ internal static class Program
     {
         // Standard Windows Forms startup. The form must run on an STA thread for drag and drop.
         Application.EnableVisualStyles();
-        Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+        Application.SetCompatibleTextRenderingDefault(false);
         Application.Run(new Form1());
     }
 }
