@@ -21,14 +21,10 @@ namespace SilverNBTLibrary.Controls
         /// <returns>切り出した画像</returns>
         static Bitmap GetTrimmedImage(Image origin, int x, int y, int w, int h)
         {
-            var ract = new Rectangle(x, y, w, h);
-                
-                // The cast needs the source image to be a Bitmap, and Clone throws if the
-                // rectangle reaches outside the source image.
-                Bitmap destImg = ((Bitmap)origin).Clone(ract, origin.PixelFormat);
-
-            
-            return destImg;
+            var rect = new Rectangle(x, y, w, h);
+            // The cast needs the source image to be a Bitmap, and Clone throws if the
+            // rectangle reaches outside the source image.
+            return ((Bitmap)origin).Clone(rect, origin.PixelFormat);
         }
 
         /// <summary>
@@ -135,7 +131,5 @@ namespace SilverNBTLibrary.Controls
             }
             return node;
         }
-
-        
     }
 }

@@ -15,8 +15,7 @@ namespace SilverNBTLibrary.Serialization
 		/// </summary>
 		public NBTBase Serialize(T target, string rootName = "")
 		{
-			NBTBase ret = GetValueTag(rootName, target);
-			return ret;
+			return GetValueTag(rootName, target);
 		}
 
 		/// <summary>

@@ -14,9 +14,9 @@ namespace SilverNBTLibrary.Structure {
 		/// <param name="source"></param>
 		/// <returns></returns>
 		public static T CovertTo<T>(StructualBase source) where T : StructualBase {
-			var result = (StructualBase)Activator.CreateInstance(typeof(T), source.Width, source.Height, source.Length);
-			CovertTo<T>(source, (T)result);
-			return (T)result;
+			var result = (T)Activator.CreateInstance(typeof(T), source.Width, source.Height, source.Length);
+			CovertTo(source, result);
+			return result;
 		}
 		/// <summary>
 		/// 指定した構造体に変換します。

@@ -143,8 +143,7 @@ namespace SilverNBTLibrary.World
         else if (dirName.StartsWith("DIM"))
           dims.Add(new Dimension(dirs[i]));
       }
-      World wo = new World(dims);
-      return wo;
+      return new World(dims);
     }
     public override int GetHashCode()
     {
